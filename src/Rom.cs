@@ -23,8 +23,8 @@ class Rom
     {
         if (!hasOpenFile())
             return;
-        // File.OpenWrite does not shorten an existing file; the buffer is written from its start.
-        BinaryWriter w = new BinaryWriter(File.OpenWrite(myPath));
+        // File.Create empties an existing file, so it holds exactly the buffer.
+        BinaryWriter w = new BinaryWriter(File.Create(myPath));
         w.Write(storage);
         w.Close();
     }

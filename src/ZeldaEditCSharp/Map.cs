@@ -248,12 +248,14 @@ abstract class Map
         temp.x = x;
         temp.y = y;
         spriteList[selectedSpriteId] = temp;
+        selectedSprite = temp;
     }
     public void SetSelectedSpriteValue(byte value)
     {
         Sprite temp = selectedSprite;
         temp.value = value;
         spriteList[selectedSpriteId] = temp;
+        selectedSprite = temp;
     }
     public void AddNewSprite(byte value)
     {
@@ -450,6 +452,138 @@ class OutdoorMap : Map
     public override byte GetChestData()
     {
         return Program.myROM.GetByte(0x50560 + mapId);
+    }
+}
+class IndoorMap : Map
+{
+    private int dungeon;
+    private bool sideview;
+    /// <summary>
+    /// One sheet holds all 256 tile numbers, read in ranges by ReadMapTiles.
+    /// </summary>
+    private byte[,,] mapTiles = new byte[256, 8, 8];
+
+    public IndoorMap(int id, bool _special, int _dungeon, bool _sideview) : base(id, _special)
+    {
+        dungeon = _dungeon;
+        sideview = _sideview;
+    }
+
+    /// <summary>
+    /// The table group: 0 Indoors A, 1 Indoors B (maps 0x06-0x19), 2 Color Dungeon (map 0xFF).
+    /// </summary>
+    private int GetGroup()
+    {
+        if (dungeon == 0xFF)
+            return 2;
+        if (dungeon >= 0x06 && dungeon <= 0x19)
+            return 1;
+        return 0;
+    }
+    private int GetMapOffset()
+    {
+        int[] tables = { 0x28000, 0x2C000, 0x2BB77 };
+        return Program.myROM.GetOffset2b(tables[GetGroup()] + mapId * 2);
+    }
+    public override void ReadMap()
+    {
+        Program.myROM.Decompress(GetMapOffset(), ref map, false);
+    }
+    /// <summary>
+    /// Rooms are stored compressed: each cell that differs from the stored room is appended as a
+    /// single object at the end marker, followed by a new 0xFE.
+    /// </summary>
+    public override void SaveMap()
+    {
+        byte[,] stored = new byte[10, 8];
+        int offset = Program.myROM.Decompress(GetMapOffset(), ref stored, false);
+        for (int y = 0; y < 8; y++)
+        {
+            for (int x = 0; x < 10; x++)
+            {
+                if (map[x, y] != stored[x, y])
+                {
+                    Program.myROM.SetByte(offset++, (byte)(y * 16 + x));
+                    Program.myROM.SetByte(offset++, map[x, y]);
+                }
+            }
+        }
+        Program.myROM.SetByte(offset, 0xFE);
+    }
+    public override int GetPalOffset()
+    {
+        if (dungeon == 0xFF)
+            return 0x867D0;
+        if (dungeon < 0x0A)
+            return Program.myROM.GetOffset2b((sideview ? 0x84401 : 0x843EF) + dungeon * 2);
+        // Later maps pick the palette per room through a table of index bytes.
+        int index = Program.myROM.GetByte(Program.myROM.GetOffset2b(0x84413 + (dungeon - 0x0A) * 2) + mapId);
+        return Program.myROM.GetOffset2b(0x8443F + index * 2);
+    }
+    public override void ReadMapTiles()
+    {
+        bool color = dungeon == 0xFF;
+        // Each range is read into its rows of the sheet (row = first tile / 0x10). The table bytes
+        // are bank-local high bytes, so 0x40 is the start of the bank.
+        if (sideview)
+            Program.myROM.ReadTiles(0x10, 8, 0, dungeon == 0x06 || dungeon >= 0x0A ? 0xB7000 : 0xB7800, ref mapTiles);
+        else
+        {
+            byte tileset = Program.myROM.GetByte(0x82EC4 + GetGroup() * 0x100 + mapId);
+            if (tileset != 0xFF)
+                Program.myROM.ReadTiles(0x10, 1, 0, 0xB5000 + tileset * 0x100, ref mapTiles);
+            Program.myROM.ReadTiles(0x10, 1, 1, color ? 0xD6000 : 0xB4000 + (Program.myROM.GetByte(0x80589 + dungeon) - 0x40) * 0x100, ref mapTiles);
+            Program.myROM.ReadTiles(0x10, 2, 2, 0xB4000 + (Program.myROM.GetByte(color ? 0x805C9 : 0x805A9 + dungeon) - 0x40) * 0x100, ref mapTiles);
+            Program.myROM.ReadTiles(0x10, 4, 4, 0xB4200, ref mapTiles);
+        }
+        Program.myROM.ReadTiles(0x10, 4, 8, 0xB0800, ref mapTiles);
+        Program.myROM.ReadTiles(0x10, 3, 0xC, color || dungeon < 0x0A ? 0xCBD00 : 0xB0C00, ref mapTiles);
+        Program.myROM.ReadTiles(0x10, 1, 0xF, color ? 0xD6100 : 0xC8000 + (Program.myROM.GetByte(0x805CA + dungeon) - 0x40) * 0x100, ref mapTiles);
+    }
+
+    public override int GetBlockFlipOffset()
+    {
+        if (dungeon == 0xFF)
+            return 0x8E000;
+        if (dungeon <= 0x08)
+            return Program.myROM.GetOffset2b(0x6A076 + dungeon * 2, 0x23);
+        return Program.myROM.GetOffset2b(0x6A276 + dungeon * 2, 0x24);
+    }
+    public override int GetBlockTileOffset()
+    {
+        return dungeon == 0xFF ? 0x20760 : 0x203B0;
+    }
+    public override void DrawBlockData()
+    {
+        for (int block = 0; block < 256; block++)
+        {
+            // The four tiles in the order top-left, top-right, bottom-left, bottom-right.
+            for (int i = 0; i < 4; i++)
+            {
+                byte tile = blockdata[block].tile[i];
+                byte pal = (byte)(blockdata[block].flipPal[i] & 0x0F);
+                byte flip = (byte)(blockdata[block].flipPal[i] & 0xF0);
+                for (int tileY = 0; tileY < 8; tileY++)
+                {
+                    for (int tileX = 0; tileX < 8; tileX++)
+                    {
+                        int inTileX = (flip & 0x20) != 0 ? 7 - tileX : tileX;
+                        int inTileY = (flip & 0x40) != 0 ? 7 - tileY : tileY;
+                        blockBmp.SetPixel(block % 4 * 16 + i % 2 * 8 + tileX, block / 4 * 16 + i / 2 * 8 + tileY, mapPal[pal, mapTiles[tile, inTileX, inTileY]]);
+                    }
+                }
+            }
+        }
+    }
+
+    public override int GetSpriteOffset()
+    {
+        return Program.myROM.GetOffset2b(0x58200 + GetGroup() * 0x200 + mapId * 2);
+    }
+
+    public override byte GetChestData()
+    {
+        return Program.myROM.GetByte(0x50660 + GetGroup() * 0x100 + mapId);
     }
 }
 class DungeonMap

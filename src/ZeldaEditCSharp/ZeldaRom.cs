@@ -27,7 +27,7 @@ namespace ZeldaEditCSharp {
         //Load a collision chart/map into target.
         
 
-        public void Decompress(int offset, ref byte[,] target, bool collision)
+        public int Decompress(int offset, ref byte[,] target, bool collision)
         {
             //Decode the hacked data first since that fills everything.
             offset++;
@@ -113,6 +113,8 @@ namespace ZeldaEditCSharp {
                 }
 
             }
+            // The offset of the 0xFE end marker, where IndoorMap.SaveMap appends.
+            return offset;
         }
         private void Set(int x, int y, ref byte[,] target, byte value, bool collision)
         {

@@ -14,6 +14,7 @@ class MainForm : Form
     private DungeonMap dungeon;
     private byte selectedBlock;
     private int pressedX, pressedY;
+    private const string romFilter = "GBC ROM (*.gbc)|*.gbc|All files|*.*";
 
     public MainForm()
     {
@@ -78,7 +79,7 @@ class MainForm : Form
 
     private void OpenRom(object sender, EventArgs e)
     {
-        OpenFileDialog dialog = new OpenFileDialog { Filter = "GBC ROM (*.gbc)|*.gbc|All files|*.*" };
+        OpenFileDialog dialog = new OpenFileDialog { Filter = romFilter };
         if (dialog.ShowDialog() != DialogResult.OK)
             return;
         Program.myROM.Open(dialog.FileName);
@@ -97,7 +98,7 @@ class MainForm : Form
     {
         if (!Program.myROM.hasOpenFile())
             return;
-        SaveFileDialog dialog = new SaveFileDialog { Filter = "GBC ROM (*.gbc)|*.gbc|All files|*.*" };
+        SaveFileDialog dialog = new SaveFileDialog { Filter = romFilter };
         if (dialog.ShowDialog() != DialogResult.OK)
             return;
         StoreMap();

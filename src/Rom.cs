@@ -90,11 +90,11 @@ class Rom
             *(UInt16*)(p + offset) = value;
         }
     }
-    public unsafe void SetUInt32(int offset, UInt16 value)
+    public unsafe void SetUInt32(int offset, UInt32 value)
     {
         fixed (byte* p = &storage[0])
         {
-            *(Int32*)(p + offset) = value;
+            *(UInt32*)(p + offset) = value;
         }
     }
     public void Set<T>(int offset, T value)

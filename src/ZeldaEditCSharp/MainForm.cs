@@ -128,6 +128,7 @@ class MainForm : Form
         dungeon.ReadTiles();
         Bitmap bmp = new Bitmap(64, 64);
         dungeon.DrawMap(bmp);
+        dungeonBox.Image?.Dispose();
         dungeonBox.Image = bmp;
     }
     private void DungeonMouseDown(object sender, MouseEventArgs e)
@@ -157,6 +158,7 @@ class MainForm : Form
             Program.currentMap.DrawCollisionData(ref bmp);
         if (spritesCheck.Checked)
             Program.currentMap.DrawSprites(ref bmp);
+        mapBox.Image?.Dispose();
         mapBox.Image = bmp;
     }
 

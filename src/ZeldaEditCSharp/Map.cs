@@ -135,11 +135,12 @@ abstract class Map
                 // (48, 64), scaled into a 32x32 cell.
                 int inTileX = map[x, y] % 4;
                 int inTileY = map[x, y] / 4;
-                Rectangle inTile = new Rectangle(inTileX * 16, inTileY * 16, 15, 15);
+                Rectangle inTile = new Rectangle(inTileX * 16, inTileY * 16, 16, 16);
                 Rectangle outTile = new Rectangle(x * 32, y * 32, 32, 32);
                 g.DrawImage(blockBmp, outTile, inTile, GraphicsUnit.Pixel);
             }
         }
+        g.Dispose();
     }
 
     public virtual void ReadCollisionData()
@@ -214,6 +215,10 @@ abstract class Map
             }
         }
         spriteList.Reverse();
+        g.Dispose();
+        sb.Dispose();
+        f.Dispose();
+        yellow.Dispose();
     }
 	
     int searchedX, searchedY;
@@ -440,6 +445,9 @@ class OutdoorMap : Map
             for (int y = 0; y < 8; y++)
                 g.DrawString(String.Format("{0:X02}", collision[x, y]), f, yellow, x * 32, y * 32);
         }
+        g.Dispose();
+        f.Dispose();
+        yellow.Dispose();
 
     }
 
@@ -636,6 +644,9 @@ class DungeonMap
                 }
             }
         }
+        g.Dispose();
+        grey.Dispose();
+        overlay.Dispose();
     }
 
     public int GetMap(int x, int y)

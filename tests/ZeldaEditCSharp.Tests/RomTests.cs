@@ -14,9 +14,11 @@ namespace ZeldaEditCSharp.Tests
             string path = TestRom.Open(rom);
             Assert.Equal(0x12, Program.myROM.GetByte(0x100));
             Program.myROM.SetByte(0x100, 0x34);
+            Program.myROM.SetUInt32(0x200, 0x12345678);
             Program.myROM.Save();
             Program.myROM.Open(path);
             Assert.Equal(0x34, Program.myROM.GetByte(0x100));
+            Assert.Equal(0x12345678u, Program.myROM.GetUInt32(0x200));
         }
 
         [Fact]

@@ -196,7 +196,7 @@ abstract class Map
             }
         }
         Font f = new Font("Courier New", 16, FontStyle.Bold);
-        SolidBrush yellow = new SolidBrush(Color.White);
+        SolidBrush white = new SolidBrush(Color.White);
         // The list is reversed so the last entry on a cell is drawn and isDrawn hides the earlier
         // ones. It is reversed back afterwards, so list order and saved order stay the same. This
         // matches FindLastIndex in SetSelectedSprite.
@@ -209,7 +209,7 @@ abstract class Map
                 if (!isDrawn[s.x, s.y])
                 {
                     g.FillRectangle(sb, s.x * 32, s.y * 32, 32, 32);
-                    g.DrawString(String.Format("{0:X02}", s.value), f, yellow, s.x * 32, s.y * 32);
+                    g.DrawString(String.Format("{0:X02}", s.value), f, white, s.x * 32, s.y * 32);
                 }
                 isDrawn[s.x, s.y] = true;
             }
@@ -218,7 +218,7 @@ abstract class Map
         g.Dispose();
         sb.Dispose();
         f.Dispose();
-        yellow.Dispose();
+        white.Dispose();
     }
 	
     int searchedX, searchedY;
@@ -439,15 +439,15 @@ class OutdoorMap : Map
     {
         Graphics g = Graphics.FromImage(bmp);
         Font f = new Font("Courier New", 16, FontStyle.Bold);
-        SolidBrush yellow = new SolidBrush(Color.White);
+        SolidBrush white = new SolidBrush(Color.White);
         for(int x = 0; x < 10; x++)
         {
             for (int y = 0; y < 8; y++)
-                g.DrawString(String.Format("{0:X02}", collision[x, y]), f, yellow, x * 32, y * 32);
+                g.DrawString(String.Format("{0:X02}", collision[x, y]), f, white, x * 32, y * 32);
         }
         g.Dispose();
         f.Dispose();
-        yellow.Dispose();
+        white.Dispose();
 
     }
 

@@ -69,8 +69,7 @@ class Rom
     {
         fixed (byte* p = &storage[0])
         {
-            object obj = System.Runtime.InteropServices.Marshal.PtrToStructure((System.IntPtr)(p + offset), typeof(T));
-            return (T)obj;
+            return (T)System.Runtime.InteropServices.Marshal.PtrToStructure((System.IntPtr)(p + offset), typeof(T));
         }
     }
 
@@ -182,7 +181,6 @@ class Rom
     {
         // Each tile is 16 bytes: per row, a low-plane byte then a high-plane byte, with bit 7 as
         // the leftmost pixel. The result is stored at [tileX + tileY * width, x, y].
-        int off = offset;
         for (int tileY = 0; tileY < height; tileY++)
         {
             // Rows past 0xF wrap back to the top of a 16-row sheet.
@@ -192,8 +190,8 @@ class Rom
             {
                 for (int pixY = 0; pixY < 8; pixY++)
                 {
-                    byte nextlow = GetByte(off++);
-                    byte nexthigh = GetByte(off++);
+                    byte nextlow = GetByte(offset++);
+                    byte nexthigh = GetByte(offset++);
                     for (int pixX = 7; pixX >= 0; pixX--)
                     {
                         target[tileX + (tileY + yOff) * width, pixX, pixY] = (byte)((nextlow & 0x01) + ((nexthigh & 0x01) << 1));

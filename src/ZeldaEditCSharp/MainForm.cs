@@ -85,6 +85,8 @@ class MainForm : Form
         Program.myROM.Open(dialog.FileName);
         // A room of the previous file is not stored into this one.
         Program.currentMap = null;
+        mapBox.Image?.Dispose();
+        dungeonBox.Image?.Dispose();
         mapBox.Image = blockBox.Image = dungeonBox.Image = null;
     }
     private void SaveRom(object sender, EventArgs e)
